@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Microsoft.Win32;
+
+namespace ext_env
+{
+    static class Program
+    {
+        private static RegistryKey GetRegistryTarget(string target)
+        {
+            switch (target)
+            {
+                case "USER":
+                    return Registry.CurrentUser.OpenSubKey("Environment\\");
+                // Any first argument other than "USER", including lowercase or misspelled values,
+                // selects the machine-wide key.
+                default:
+                    return Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Control\\Session Manager\\Environment\\");
+            }
+        }
+
+        static void Main(string[] args)
+        {
+            if (args.Length == 3)
+            {
+                RegistryKey registry = GetRegistryTarget(args[0]);
+                string name = args[1];
+                string mode = args[2];
+                // DoNotExpandEnvironmentNames keeps %VAR% references as stored, so output lines
+                // show the original form; the value defaults to "" when absent, giving one empty
+                // entry.
+                string[] names         = ((String)registry.GetValue(name, "", RegistryValueOptions.DoNotExpandEnvironmentNames)).Split(';');
+                // Same value expanded, used only for existence and duplicate checks; index i in
+                // both arrays is assumed to be the same entry, and the loops stop at the shorter
+                // array.
+                string[] expandedNames = ((String)registry.GetValue(name, "", RegistryValueOptions.None)).Split(';');
+                switch (mode)
+                {
+                    case "BROKEN":
+                        HashSet<String> seenBroken = new HashSet<string>();
+                        for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
+                        {
+                            if (!Directory.Exists(expandedNames[i]) && !File.Exists(expandedNames[i]) && expandedNames[i] != "")
+                            {
+                                // A broken entry repeated in its unexpanded form is printed once.
+                                if (seenBroken.Add(names[i]))
+                                {
+                                    Console.WriteLine(names[i]);
+                                }
+                            }
+                        }
+                        break;
+                    case "DUPLICATES":
+                        HashSet<String> seenDuplicates = new HashSet<string>();
+                        for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
+                        {
+                            // Duplicates compare expanded text, so "%SystemRoot%" and "C:\Windows"
+                            // collide; every repeat after the first is printed.
+                            if (expandedNames[i] != "" && !seenDuplicates.Add(expandedNames[i]))
+                            {
+                                Console.WriteLine(names[i]);
+                            }
+                        }
+                        break;
+                    // Any unrecognised mode, not only OPTIMIZE, prints the cleaned list.
+                    default:
+                        HashSet<String> seen = new HashSet<string>();
+                        StringBuilder output = new StringBuilder();
+                        for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
+                        {
+                            // First occurrence wins even if it is later found missing, so a repeat
+                            // of a missing entry is also dropped.
+                            if (expandedNames[i] != "" && seen.Add(expandedNames[i]))
+                            {
+                                if (Directory.Exists(expandedNames[i]) || File.Exists(expandedNames[i]))
+                                {
+                                    output.Append(names[i] + ";");
+                                }
+                            }
+                        }
+                        // Removes the trailing separator; for "a;b" the builder holds "a;b;" and
+                        // becomes "a;b".
+                        if (output.Length > 0)
+                        {
+                            output.Length--;
+                        }
+                        Console.Write(output.ToString());
+                        break;
+                }
+                registry.Close();
+            }
+            else
+            {
+                Console.WriteLine("ext-env.exe {USER | MACHINE} <name> {BROKEN | DUPLICATES | OPTIMIZE}");
+            }
+        }
+    }
+}
