@@ -33,10 +33,10 @@ namespace ext_env
                 // show the original form; the value defaults to "" when absent, giving one empty
                 // entry.
                 string[] names         = ((String)registry.GetValue(name, "", RegistryValueOptions.DoNotExpandEnvironmentNames)).Split(';');
-                // Same value expanded, used only for existence and duplicate checks; index i in
-                // both arrays is assumed to be the same entry, and the loops stop at the shorter
-                // array.
-                string[] expandedNames = ((String)registry.GetValue(name, "", RegistryValueOptions.None)).Split(';');
+                // Each stored entry expanded on its own, used only for existence and duplicate
+                // checks; index i in both arrays is the same entry, even when a variable holds
+                // several paths.
+                string[] expandedNames = names.Select(Environment.ExpandEnvironmentVariables).ToArray();
                 switch (mode)
                 {
                     case "BROKEN":
