@@ -40,7 +40,7 @@ namespace ext_env
                 switch (mode)
                 {
                     case "BROKEN":
-                        HashSet<String> seenBroken = new HashSet<string>();
+                        HashSet<String> seenBroken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                         for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
                         {
                             if (!Directory.Exists(expandedNames[i]) && !File.Exists(expandedNames[i]) && expandedNames[i] != "")
@@ -54,10 +54,10 @@ namespace ext_env
                         }
                         break;
                     case "DUPLICATES":
-                        HashSet<String> seenDuplicates = new HashSet<string>();
+                        HashSet<String> seenDuplicates = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                         for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
                         {
-                            // Duplicates compare expanded text, so "%SystemRoot%" and "C:\Windows"
+                            // Duplicates compare expanded text, ignoring case, so "%SystemRoot%" and "C:\Windows"
                             // collide; every repeat after the first is printed.
                             if (expandedNames[i] != "" && !seenDuplicates.Add(expandedNames[i]))
                             {
@@ -67,7 +67,7 @@ namespace ext_env
                         break;
                     // Any unrecognised mode, not only OPTIMIZE, prints the cleaned list.
                     default:
-                        HashSet<String> seen = new HashSet<string>();
+                        HashSet<String> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                         StringBuilder output = new StringBuilder();
                         for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
                         {
