@@ -43,7 +43,7 @@ namespace ext_env
                         HashSet<String> seenBroken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                         for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
                         {
-                            if (!Directory.Exists(expandedNames[i]) && !File.Exists(expandedNames[i]) && expandedNames[i] != "")
+                            if (!expandedNames[i].Split(';').All(path => Directory.Exists(path) || File.Exists(path)) && expandedNames[i] != "")
                             {
                                 // A broken entry repeated in its unexpanded form is printed once.
                                 if (seenBroken.Add(names[i]))
@@ -75,7 +75,7 @@ namespace ext_env
                             // of a missing entry is also dropped.
                             if (expandedNames[i] != "" && seen.Add(expandedNames[i]))
                             {
-                                if (Directory.Exists(expandedNames[i]) || File.Exists(expandedNames[i]))
+                                if (expandedNames[i].Split(';').All(path => Directory.Exists(path) || File.Exists(path)))
                                 {
                                     output.Append(names[i] + ";");
                                 }

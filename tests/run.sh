@@ -6,7 +6,7 @@ dotnet build src -c Release -nologo -v q || exit 1
 exe=$PWD/src/bin/Release/net48/ext-env.exe
 
 tmp=$(mktemp -d); trap 'rm -rf "$tmp"' EXIT
-export HOME=$tmp/home MONO_REGISTRY_PATH=$tmp/machine EXT_ENV_TEST=$tmp EXT_ENV_LIST="$tmp/gone;$tmp/none"
+export HOME=$tmp/home MONO_REGISTRY_PATH=$tmp/machine EXT_ENV_TEST=$tmp EXT_ENV_LIST="$tmp/dir;$tmp/file"
 user_key="$HOME/.mono/registry/CurrentUser/environment"
 machine_key="$MONO_REGISTRY_PATH/LocalMachine/system/currentcontrolset/control/session manager/environment"
 mkdir -p "$user_key" "$machine_key" "$tmp/dir"
@@ -34,9 +34,8 @@ check "usage" "ext-env.exe {USER | MACHINE} <name> {BROKEN | DUPLICATES | OPTIMI
 set_path "$user_key" "%EXT_ENV_TEST%/missing;$tmp/dir;;$tmp/file;$tmp/gone;$tmp/gone"
 check "BROKEN prints each missing entry once, as stored" "%EXT_ENV_TEST%/missing
 $tmp/gone" USER Path BROKEN
-set_path "$user_key" "%EXT_ENV_LIST%;$tmp/dir;$tmp/missing"
-check "BROKEN checks each entry against its own expansion" "%EXT_ENV_LIST%
-$tmp/missing" USER Path BROKEN
+set_path "$user_key" "%EXT_ENV_LIST%;$tmp/missing;$tmp/dir"
+check "BROKEN checks each entry against every path of its own expansion" "$tmp/missing" USER Path BROKEN
 
 set_path "$machine_key" "%EXT_ENV_TEST%/x;$tmp/y;$tmp/x;;$tmp/y;$tmp/x"
 check "DUPLICATES prints every repeat after the first, expanded text compared" "$tmp/x
