@@ -22,6 +22,13 @@ namespace ext_env
             }
         }
 
+        // An expanded entry may hold several paths when its variable does; it exists only if
+        // each of them names a file or folder.
+        private static bool AllPathsExist(string expandedName)
+        {
+            return expandedName.Split(';').All(path => Directory.Exists(path) || File.Exists(path));
+        }
+
         static void Main(string[] args)
         {
             if (args.Length == 3)
@@ -43,7 +50,7 @@ namespace ext_env
                         HashSet<String> seenBroken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                         for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
                         {
-                            if (!expandedNames[i].Split(';').All(path => Directory.Exists(path) || File.Exists(path)) && expandedNames[i] != "")
+                            if (!AllPathsExist(expandedNames[i]) && expandedNames[i] != "")
                             {
                                 // A broken entry repeated in its unexpanded form is printed once.
                                 if (seenBroken.Add(names[i]))
@@ -75,7 +82,7 @@ namespace ext_env
                             // of a missing entry is also dropped.
                             if (expandedNames[i] != "" && seen.Add(expandedNames[i]))
                             {
-                                if (expandedNames[i].Split(';').All(path => Directory.Exists(path) || File.Exists(path)))
+                                if (AllPathsExist(expandedNames[i]))
                                 {
                                     output.Append(names[i] + ";");
                                 }
