@@ -24,9 +24,9 @@ namespace ext_env
 
         // An expanded entry may hold several paths when its variable does; it exists only if
         // each of them names a file or folder.
-        private static bool AllPathsExist(string expandedName)
+        private static bool AllPathsExist(string expandedEntry)
         {
-            return expandedName.Split(';').All(path => Directory.Exists(path) || File.Exists(path));
+            return expandedEntry.Split(';').All(path => Directory.Exists(path) || File.Exists(path));
         }
 
         static void Main(string[] args)
@@ -39,36 +39,36 @@ namespace ext_env
                 // DoNotExpandEnvironmentNames keeps %VAR% references as stored, so output lines
                 // show the original form; the value defaults to "" when absent, giving one empty
                 // entry.
-                string[] names         = ((String)registry.GetValue(name, "", RegistryValueOptions.DoNotExpandEnvironmentNames)).Split(';');
+                string[] entries         = ((String)registry.GetValue(name, "", RegistryValueOptions.DoNotExpandEnvironmentNames)).Split(';');
                 // Each stored entry expanded on its own, used only for existence and duplicate
                 // checks; index i in both arrays is the same entry, even when a variable holds
                 // several paths.
-                string[] expandedNames = names.Select(Environment.ExpandEnvironmentVariables).ToArray();
+                string[] expandedEntries = entries.Select(Environment.ExpandEnvironmentVariables).ToArray();
                 switch (mode)
                 {
                     case "BROKEN":
                         HashSet<String> seenBroken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                        for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
+                        for (int i = 0; i < entries.Length && i < expandedEntries.Length; i++)
                         {
-                            if (!AllPathsExist(expandedNames[i]) && expandedNames[i] != "")
+                            if (!AllPathsExist(expandedEntries[i]) && expandedEntries[i] != "")
                             {
                                 // A broken entry repeated in its unexpanded form is printed once.
-                                if (seenBroken.Add(names[i]))
+                                if (seenBroken.Add(entries[i]))
                                 {
-                                    Console.WriteLine(names[i]);
+                                    Console.WriteLine(entries[i]);
                                 }
                             }
                         }
                         break;
                     case "DUPLICATES":
                         HashSet<String> seenDuplicates = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-                        for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
+                        for (int i = 0; i < entries.Length && i < expandedEntries.Length; i++)
                         {
                             // Duplicates compare expanded text, ignoring case, so "%SystemRoot%" and "C:\Windows"
                             // collide; every repeat after the first is printed.
-                            if (expandedNames[i] != "" && !seenDuplicates.Add(expandedNames[i]))
+                            if (expandedEntries[i] != "" && !seenDuplicates.Add(expandedEntries[i]))
                             {
-                                Console.WriteLine(names[i]);
+                                Console.WriteLine(entries[i]);
                             }
                         }
                         break;
@@ -76,15 +76,15 @@ namespace ext_env
                     default:
                         HashSet<String> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                         StringBuilder output = new StringBuilder();
-                        for (int i = 0; i < names.Length && i < expandedNames.Length; i++)
+                        for (int i = 0; i < entries.Length && i < expandedEntries.Length; i++)
                         {
                             // First occurrence wins even if it is later found missing, so a repeat
                             // of a missing entry is also dropped.
-                            if (expandedNames[i] != "" && seen.Add(expandedNames[i]))
+                            if (expandedEntries[i] != "" && seen.Add(expandedEntries[i]))
                             {
-                                if (AllPathsExist(expandedNames[i]))
+                                if (AllPathsExist(expandedEntries[i]))
                                 {
-                                    output.Append(names[i] + ";");
+                                    output.Append(entries[i] + ";");
                                 }
                             }
                         }
